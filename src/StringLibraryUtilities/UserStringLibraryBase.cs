@@ -210,7 +210,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
             var sType = "s".GetType();
             var sArrayType = new[] {"s"}.GetType();
             var attrType = typeof(UdaVariable);
-            var attrArrayType = new[] { attrType }.GetType();
+            var attrArrayType = attrType.MakeArrayType();
             if (methodInfo.ReturnType != sType)
             {
                 return false;
