@@ -79,7 +79,7 @@ namespace UdaHost
             var parsed = new UdaFunctionInfo(id, name, text);
             if (parsed.ArgumentError)
             {
-                throw new ArgumentException("An unquoted argument holds white space or +");
+                throw new ArgumentException("An unquoted argument holds white space");
             }
 
             var function = library.GetFunctionInfosForAllLibraries()

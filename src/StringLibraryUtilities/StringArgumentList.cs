@@ -297,6 +297,13 @@ namespace Keysight.N5467X.StringLibraryUtilities
                 mArguments.Add(currentArgument);
                 mArgumentTypes.Add(typeof(String));
             }
+            // Ending inside a literal string or an array means the string is malformed.
+            else if (parseState != ParseState.LookingForArgumentStart &&
+                     parseState != ParseState.LookingForArgumentConnector)
+            {
+                Valid = false;
+                InvalidReason = "Error at position " + n + ": Unexpected end";
+            }
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
             LibraryId = libraryId;
             mFunctionName = functionName;
 
-            ParseArguments(allParameterText, ref mParameterTypes, ref mParameters);
+            mSignatureError = !ParseArguments(allParameterText, ref mParameterTypes, ref mParameters);
         }
 
         public UdaFunctionInfo(string libraryId, 
@@ -198,7 +198,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
             // We don't have any way to test a potential variable,
             // so assume it's true.
             // Look for white space -- that's bad.
-            Regex whiteSpaceLocator = new Regex(@" *[ +]+",
+            Regex whiteSpaceLocator = new Regex(@"\s+",
                                                RegexOptions.Compiled);
             Match match = whiteSpaceLocator.Match(valueText);
 
@@ -295,7 +295,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
             return items;
         }
 
-        public static void ParseArguments(string allArgumentText, ref List<Type> types, ref List<string> parameters)
+        public static bool ParseArguments(string allArgumentText, ref List<Type> types, ref List<string> parameters)
         {
             
             // Arguments are quoted strings, or unquoted text that can have white spaces.
@@ -308,6 +308,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
             var args = new StringArgumentList(allArgumentText);
             parameters = args.Arguments;
             types = args.ArgumentTypes;
+            return args.Valid;
         }
         #endregion
 

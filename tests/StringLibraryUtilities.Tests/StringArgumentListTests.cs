@@ -8,7 +8,7 @@ namespace Keysight.N5467X.StringLibraryUtilities.Tests
     /// </summary>
     public class StringArgumentListTests
     {
-        private const string AllKinds = "\"a \\\"b\\\"\", word, [x, \"y z\"]";
+        private const string AllKinds = "\"a \\\"b\\\"\", 1e+5, [x, \"y z\"]";
 
         [Fact]
         public void Parse_SplitsLiteralsWordsAndArrays()
@@ -17,10 +17,11 @@ namespace Keysight.N5467X.StringLibraryUtilities.Tests
             var info = new UdaFunctionInfo("L", "F", AllKinds);
 
             Assert.True(list.Valid);
-            Assert.Equal(new[] { "\"a \\\"b\\\"\"", "word", "[x, \"y z\"]" }, list.Arguments);
+            Assert.Equal(new[] { "\"a \\\"b\\\"\"", "1e+5", "[x, \"y z\"]" }, list.Arguments);
             Assert.Equal(new[] { typeof(string), typeof(string), typeof(string[]) }, list.ArgumentTypes);
+            Assert.False(info.SignatureError);
             Assert.False(info.ArgumentError);
-            Assert.Equal("word", info.GetScalarParameter(1));
+            Assert.Equal("1e+5", info.GetScalarParameter(1));
             Assert.Equal(new[] { "x", " \"y z\"" }, info.GetArrayParameter(2));
         }
 
@@ -28,18 +29,20 @@ namespace Keysight.N5467X.StringLibraryUtilities.Tests
         [InlineData("a,,b", "Error at position 2: Unexpected ,")]
         [InlineData("a b", "Error at position 2: Expected ,")]
         [InlineData("[[a]", "Error at position 1: Unexpected [")]
+        [InlineData("\"abc", "Error at position 4: Unexpected end")]
         public void Parse_MalformedText_IsNotValid(string text, string reason)
         {
             var list = new StringArgumentList(text);
 
             Assert.False(list.Valid);
             Assert.Equal(reason, list.InvalidReason);
+            Assert.True(new UdaFunctionInfo("L", "F", text).SignatureError);
         }
 
         [Theory]
         [InlineData("[a b, c]")]
-        [InlineData("a+b")]
-        public void ArgumentError_FlagsUnquotedWhiteSpaceOrPlus(string text)
+        [InlineData("[a\tb]")]
+        public void ArgumentError_FlagsUnquotedWhiteSpace(string text)
         {
             Assert.True(new UdaFunctionInfo("L", "F", text).ArgumentError);
         }
