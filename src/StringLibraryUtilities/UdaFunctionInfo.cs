@@ -113,7 +113,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
         {
             get
             {
-                var stringType = "s".GetType();
+                var stringType = typeof(string);
                 for (int i = 0; i < mParameterTypes.Count; i++)
                 {
                     if (mParameterTypes[i] == stringType)

@@ -192,7 +192,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
 
             // Currently only support string argument parm, return string.
             // The parm must be the right type.
-            if (propertyInfo.PropertyType != "String".GetType())
+            if (propertyInfo.PropertyType != typeof(string))
             {
                 return false;
             }
@@ -207,11 +207,11 @@ namespace Keysight.N5467X.StringLibraryUtilities
                 return false;
             }
             // Currently only support string return.
-            var sType = "s".GetType();
-            var sArrayType = new[] {"s"}.GetType();
+            var stringType = typeof(string);
+            var stringArrayType = typeof(string[]);
             var attrType = typeof(UdaVariable);
             var attrArrayType = attrType.MakeArrayType();
-            if (methodInfo.ReturnType != sType)
+            if (methodInfo.ReturnType != stringType)
             {
                 return false;
             }
@@ -220,8 +220,8 @@ namespace Keysight.N5467X.StringLibraryUtilities
             // All the parms must be the right type.
             foreach (var parm in methodInfo.GetParameters())
             {
-                if ((parm.ParameterType != sType) &&
-                    (parm.ParameterType != sArrayType) && 
+                if ((parm.ParameterType != stringType) &&
+                    (parm.ParameterType != stringArrayType) && 
                     (parm.ParameterType != attrType) && 
                     (parm.ParameterType != attrArrayType))
                 {
