@@ -22,10 +22,10 @@ namespace Keysight.N5467X.StringLibraryUtilities
         /// 
         /// <see cref="GetFunctionInfosForAllLibraries"/> provides a list of such things.
         /// </summary>
-        /// <param name="functionName"></param>
+        /// <param name="functionInfo"></param>
         /// <param name="parameters">A list of objects expected by the function in UDA format</param>
         /// <returns></returns>
-        string ExecuteFunction(UdaFunctionInfo functionName, List<Object> parameters);
+        string ExecuteFunction(UdaFunctionInfo functionInfo, List<Object> parameters);
 
 
         /// <summary>
@@ -35,9 +35,9 @@ namespace Keysight.N5467X.StringLibraryUtilities
         /// You can retrieve a list of UDA Properties from the 
         /// <see cref="GetPropertyInfosForAllLibraries"/> method.
         /// </summary>
-        /// <param name="propertyName"></param>
+        /// <param name="udaPropertyInfo"></param>
         /// <returns></returns>
-        string GetPropertyValue(UdaPropertyInfo propertyName);
+        string GetPropertyValue(UdaPropertyInfo udaPropertyInfo);
 
         Collection<UdaFunctionInfo> GetFunctionInfosForAllLibraries();
 

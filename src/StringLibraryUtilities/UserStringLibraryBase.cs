@@ -57,12 +57,12 @@ namespace Keysight.N5467X.StringLibraryUtilities
                                 valueDescription = uda.ValueDescription;
                             }
                         }
-                        var uea = new UdaPropertyInfo(mLibraryId, 
-                                                      info.Name, 
-                                                      info.PropertyType,
-                                                      valueDescription);
+                        var udaPropertyInfo = new UdaPropertyInfo(mLibraryId, 
+                                                                  info.Name, 
+                                                                  info.PropertyType,
+                                                                  valueDescription);
 
-                        mUdaPropertyInfoToPropertyInfoDict[uea] = info;
+                        mUdaPropertyInfoToPropertyInfoDict[udaPropertyInfo] = info;
                     }
                 }
                 // Identify the functions next
@@ -84,13 +84,13 @@ namespace Keysight.N5467X.StringLibraryUtilities
                                 parameterDescriptions = uda.ParameterDescriptions;
                             }
                         }
-                        var uea = new UdaFunctionInfo(mLibraryId, 
-                                                      info.Name, 
-                                                      types,
-                                                      returnValueDescription,
-                                                      parameterDescriptions);
+                        var udaFunctionInfo = new UdaFunctionInfo(mLibraryId, 
+                                                                  info.Name, 
+                                                                  types,
+                                                                  returnValueDescription,
+                                                                  parameterDescriptions);
 
-                        mUdaFunctionInfoToMethodInfoDict[uea] = info;
+                        mUdaFunctionInfoToMethodInfoDict[udaFunctionInfo] = info;
                     }
                 }
             }
@@ -209,8 +209,8 @@ namespace Keysight.N5467X.StringLibraryUtilities
             // Currently only support string return.
             var stringType = typeof(string);
             var stringArrayType = typeof(string[]);
-            var attrType = typeof(UdaVariable);
-            var attrArrayType = attrType.MakeArrayType();
+            var variableType = typeof(UdaVariable);
+            var variableArrayType = variableType.MakeArrayType();
             if (methodInfo.ReturnType != stringType)
             {
                 return false;
@@ -222,8 +222,8 @@ namespace Keysight.N5467X.StringLibraryUtilities
             {
                 if ((parm.ParameterType != stringType) &&
                     (parm.ParameterType != stringArrayType) && 
-                    (parm.ParameterType != attrType) && 
-                    (parm.ParameterType != attrArrayType))
+                    (parm.ParameterType != variableType) && 
+                    (parm.ParameterType != variableArrayType))
                 {
                     return false;
                 }
