@@ -93,9 +93,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
         {
             get
             {
-                List<string> retval = new List<string>(mArguments);
-               
-                return retval;
+                return new List<string>(mArguments);
             }
         }
 
@@ -106,9 +104,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
         {
             get
             {
-                List<Type> retval = new List<Type>(mArgumentTypes);
-                
-                return retval;
+                return new List<Type>(mArgumentTypes);
             }
         }
 

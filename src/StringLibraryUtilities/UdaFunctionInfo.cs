@@ -89,16 +89,16 @@ namespace Keysight.N5467X.StringLibraryUtilities
                 foreach (var type in mParameterTypes)
                 {
                     string typeName = type.ToString();
-                    if (type.ToString().StartsWith("System."))
+                    if (typeName.StartsWith("System."))
                     {
                         int nchars = "System.".Length;
-                        typeName = type.ToString().Substring(nchars, type.ToString().Length - nchars);
+                        typeName = typeName.Substring(nchars);
 
                     }
-                    else if (type.ToString().StartsWith("Keysight.N5467X.StringLibraryUtilities."))
+                    else if (typeName.StartsWith("Keysight.N5467X.StringLibraryUtilities."))
                     {
                         int nchars = "Keysight.N5467X.StringLibraryUtilities.".Length;
-                        typeName = type.ToString().Substring(nchars, type.ToString().Length - nchars);
+                        typeName = typeName.Substring(nchars);
                     }
                     retval += typeName + ArgumentSeparator;
                 }
@@ -291,8 +291,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
             // Remove first and last array chars
             string text = mParameters[parameterIndex].TrimStart(ArrayStartChar).TrimEnd(ArrayEndChar);
             // Split on the array element separator to get each array number
-            string[] items = text.Split(ArrayElementSeparator);
-            return items;
+            return text.Split(ArrayElementSeparator);
         }
 
         public static bool ParseArguments(string allArgumentText, ref List<Type> types, ref List<string> parameters)

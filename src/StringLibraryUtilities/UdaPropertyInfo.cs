@@ -64,8 +64,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
         {
             get
             {
-                string retval = FullName;
-                return retval;
+                return FullName;
             }
         }
 
@@ -89,8 +88,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
 
         public override string ToString()
         {
-            string retval = FullName;
-            return retval;
+            return FullName;
         }
 
         public override int GetHashCode()

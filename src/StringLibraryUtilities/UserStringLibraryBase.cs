@@ -70,7 +70,6 @@ namespace Keysight.N5467X.StringLibraryUtilities
                 {
                     if (mIsConformingMethod(info))
                     {
-                        var parms = info.GetParameters();
                         Collection<Type> types = mGetParameterTypes(info);
                         string returnValueDescription = string.Empty;
                         string parameterDescriptions = string.Empty;
@@ -138,8 +137,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
                     var propertyInfo = pair.Value;
                     try
                     {
-                        string value = (string) propertyInfo.GetValue(null, null);
-                        return value;
+                        return (string) propertyInfo.GetValue(null, null);
                     }
                     catch (Exception exception)
                     {
@@ -161,8 +159,7 @@ namespace Keysight.N5467X.StringLibraryUtilities
                     var methodInfo = pair.Value;
                     try
                     {
-                        string value = (string) methodInfo.Invoke(null, parameters.ToArray());
-                        return value;
+                        return (string) methodInfo.Invoke(null, parameters.ToArray());
                     }
                     catch (Exception exception)
                     {
